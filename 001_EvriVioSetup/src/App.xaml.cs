@@ -1,4 +1,4 @@
-using EvriVio.Setup.Utils;
+using EvriVio.Uninstall.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
@@ -50,6 +50,11 @@ namespace EvriVio.Setup
         /// 是否为electron版本，会影响到很多数据和统计的基础
         /// </summary>
         internal static bool IsElectronVersion = true;
+
+        /// <summary>
+        /// 是否为3.0以前的.NET版本字加
+        /// </summary>
+        internal static bool HasEvriVioProgram => !IsElectronVersion;
 
         /// <summary>
         /// 字加桌面版各种下载链接

@@ -1,4 +1,5 @@
 using System.Windows;
+using EvriVio.Uninstall;
 
 namespace EvriVio.Setup
 {

@@ -17,6 +17,7 @@ namespace EvriVio.Uninstall
     using Service;
     using System.Runtime.InteropServices;
     using System.Windows.Threading;
+    using EvriVio.Setup;
 
     public partial class MainWindow : Window
     {
@@ -361,6 +362,14 @@ namespace EvriVio.Uninstall
             }
         }
 
+        /// <summary>
+        /// 用默认浏览器打开网址
+        /// </summary>
+        public static void OpenBrowser(string url)
+        {
+            System.Diagnostics.Process.Start(url);
+        }
+
         private void HideToastDelayed()
         {
             toast.Visibility = Visibility.Hidden;
@@ -684,8 +693,8 @@ namespace EvriVio.Uninstall
             try
             {
                 // The version sent to the update service comes from a different config depending
-                // on App.HasElectronProgram.
-                string versionNO = App.HasElectronProgram?
+                // on App.IsElectronVersion.
+                string versionNO = App.IsElectronVersion?
                     AppPackageConfig.GetAppVersion():
                     AppConfig.GetValue("Version");
 

@@ -5,6 +5,7 @@ using Aliyun.Api.LOG.Request;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EvriVio.Uninstall.Utils;
+using EvriVio.Setup;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -27,7 +28,7 @@ namespace EvriVio.Uninstall.Service
 
         internal static void GetValue()
         {
-            if (!App.HasElectronProgram)
+            if (!App.IsElectronVersion)
             {
                 BaseUrl = string.IsNullOrEmpty(AppConfig.GetValue("BaseUrl")) ? BaseUrl : Encrypt.DecryptDES(AppConfig.GetValue("BaseUrl"));
             }
@@ -59,8 +60,8 @@ namespace EvriVio.Uninstall.Service
                 mac = Encrypt.CreateMD5UniqueID(str);
             }
             ServicePointManager.DefaultConnectionLimit = 50;
-            sourceType = App.HasElectronProgram ? PackageConfig.GetValue("channel") : AppConfig.GetValue("SourceType");
-            localVersion = App.HasElectronProgram ? AppPackageConfig.GetAppVersion() : AppConfig.GetValue("Version");//设置本地版本号
+            sourceType = App.IsElectronVersion ? PackageConfig.GetValue("channel") : AppConfig.GetValue("SourceType");
+            localVersion = App.IsElectronVersion ? AppPackageConfig.GetAppVersion() : AppConfig.GetValue("Version");//设置本地版本号
 
             BaseUrl = AppPackageConfig.GetAppInterfaceUrl();
 
@@ -100,7 +101,7 @@ namespace EvriVio.Uninstall.Service
             Add(jo, "source_type", sourceType);
             Add(jo, "is_x86", Environment.Is64BitOperatingSystem ? "0" : "1");
             Add(jo, "guid", guid);
-            string token = App.HasElectronProgram ? PackageConfig.GetValue("usrTokenElectron") : "";
+            string token = App.IsElectronVersion ? PackageConfig.GetValue("usrTokenElectron") : "";
             token = Encrypt.AESDecrypt(token, "YOUR_AES_KEY_16B", "YOUR_AES_IV_16BY");
             Add(jo, "token", token);
             return jo.ToString();
