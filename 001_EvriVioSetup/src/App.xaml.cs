@@ -1,7 +1,9 @@
+using EvriVio.Uninstall.Service;
 using EvriVio.Uninstall.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows;
@@ -117,6 +119,26 @@ namespace EvriVio.Setup
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            this.DispatcherUnhandledException += App_DispatcherUnhandledException;
+
+            Process current = Process.GetCurrentProcess();
+            Process running = Process.GetProcessesByName(current.ProcessName).FirstOrDefault(p => p.Id != current.Id);
+            if (running != null)
+            {
+                HandleRunningInstance(running);
+                // Shutdown alone would still let StartupUri open the window.
+                Environment.Exit(0);
+            }
+
+            if (Register.Get45PlusFromRegistry().Contains("not detected"))
+            {
+                // Closing the only window would otherwise end the application before MainWindow opens.
+                ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                new DoNetCheckingWindow().ShowDialog();
+                ShutdownMode = ShutdownMode.OnLastWindowClose;
+            }
+
+            Proxy.GetValue();
         }
 
         #endregion
