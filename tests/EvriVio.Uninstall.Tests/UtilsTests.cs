@@ -87,5 +87,39 @@ namespace EvriVio.Uninstall.Tests
                     Directory.Delete(appData, true);
             }
         }
+
+        [Fact]
+        public void CheckFor45PlusVersionMapsEachReleaseBoundary()
+        {
+            Assert.Equal("No 4.5 or later version detected", Register.CheckFor45PlusVersion(378388));
+            Assert.Equal("4.5", Register.CheckFor45PlusVersion(378389));
+            Assert.Equal("4.5.1", Register.CheckFor45PlusVersion(378675));
+            Assert.Equal("4.5.2", Register.CheckFor45PlusVersion(379893));
+            Assert.Equal("4.6", Register.CheckFor45PlusVersion(393295));
+            Assert.Equal("4.6.1", Register.CheckFor45PlusVersion(394254));
+            Assert.Equal("4.6.2", Register.CheckFor45PlusVersion(394802));
+            Assert.Equal("4.7", Register.CheckFor45PlusVersion(460798));
+            Assert.Equal("4.7.1", Register.CheckFor45PlusVersion(461308));
+            Assert.Equal("4.7.2", Register.CheckFor45PlusVersion(461808));
+            Assert.Equal("4.8 or later", Register.CheckFor45PlusVersion(528040));
+        }
+
+        public class Sample
+        {
+            public string Name { get; set; }
+            public int Count { get; set; }
+        }
+
+        [Fact]
+        public void XmlUtilRoundTripsAndGivesNullForNonXml()
+        {
+            string xml = XmlUtil.Serializer(typeof(Sample), new Sample { Name = "字加", Count = 3 });
+
+            Sample back = (Sample)XmlUtil.Deserialize(typeof(Sample), xml);
+
+            Assert.Equal("字加", back.Name);
+            Assert.Equal(3, back.Count);
+            Assert.Null(XmlUtil.Deserialize(typeof(Sample), "no xml"));
+        }
     }
 }
