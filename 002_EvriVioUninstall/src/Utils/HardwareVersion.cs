@@ -65,7 +65,8 @@ namespace EvriVio.Uninstall.Utils
                 {
                     foreach (ManagementObject item in searcher.Get())
                     {
-                        return item[property] == null ? "" : item[property].ToString().Trim();
+                        object value = item[property];
+                        return value == null ? "" : value.ToString().Trim();
                     }
                 }
             }
