@@ -164,6 +164,10 @@ namespace EvriVio.Setup
             {
                 titleName = "字加更新";
             }
+            else if (instance.ProcessName.Contains("Uninstall"))
+            {
+                titleName = "字加卸载";
+            }
 
             // FindWindow results: 0 means no further window has the title, 1 means one owned by
             // instance was found, and 2 means one owned by another process was found, so the
