@@ -76,6 +76,9 @@ namespace EvriVio.Uninstall.Tests
                 Assert.Equal(0, root.errcode);
                 Assert.Equal("ok", root.message);
                 Assert.Equal("1700000000", ((JObject)root.Data)["time"].ToString());
+                // the request was sent allowing TLS 1.2 and not SSL 3.0
+                Assert.True(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Tls12));
+                Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
             }
         }
 

@@ -90,7 +90,7 @@ namespace EvriVio.Uninstall.Service
         {
             GC.Collect();
             ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | (SecurityProtocolType)768 | (SecurityProtocolType)3072;//TLS 1.0、1.1、1.2（.NET 4.0 无 Tls11、Tls12 的名字）
         }
 
     }
