@@ -63,7 +63,8 @@ namespace EvriVio.Uninstall.Service
             sourceType = App.IsElectronVersion ? PackageConfig.GetValue("channel") : AppConfig.GetValue("SourceType");
             localVersion = App.IsElectronVersion ? AppPackageConfig.GetAppVersion() : AppConfig.GetValue("Version");//设置本地版本号
 
-            BaseUrl = AppPackageConfig.GetAppInterfaceUrl();
+            if (App.IsElectronVersion)
+                BaseUrl = AppPackageConfig.GetAppInterfaceUrl();
 
         }
 
@@ -176,7 +177,7 @@ namespace EvriVio.Uninstall.Service
                 tag = 121,
                 version = version,
             });
-            return Visit(http).ToString();
+            return Visit(http)?.ToString();
         }
 
         public static void BugFeedback(BugToWeb bugToWeb)
