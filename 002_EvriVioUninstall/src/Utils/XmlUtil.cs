@@ -119,7 +119,7 @@ namespace EvriVio.Uninstall.Utils
         /// <param name="maxSize"></param>
         /// <returns></returns>
         [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
-        public static extern int SetProcessWorkingSetSize(IntPtr process, int minSize, int maxSize);
+        public static extern int SetProcessWorkingSetSize(IntPtr process, IntPtr minSize, IntPtr maxSize);
 
         public static void ClearMemory()
         {
@@ -130,7 +130,7 @@ namespace EvriVio.Uninstall.Utils
             // 压缩工作集，将不常用的内存压缩分页，是工作集降低
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
-                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, -1, -1);
+                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, (IntPtr)(-1), (IntPtr)(-1));
             }
         }
     }
