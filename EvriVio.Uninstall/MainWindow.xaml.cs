@@ -28,10 +28,10 @@ namespace EvriVio.Uninstall
         private ManualResetEvent resetEvent = new ManualResetEvent(false);
         private CancellationTokenSource tokenSource = new CancellationTokenSource();
         private bool _isUnInstalling = false;
-        private bool _isUnInstallSuccessfule = false;
+        private bool _isUnInstallSuccessful = false;
         private int _currentSelectedIndexBtn = 0;
 
-        public ObservableCollection<UnInisReason> ReasonList { get; } = new ObservableCollection<UnInisReason>();
+        public ObservableCollection<UnInstallReason> ReasonList { get; } = new ObservableCollection<UnInstallReason>();
 
         public static class DispatcherHelper
         {
@@ -57,7 +57,7 @@ namespace EvriVio.Uninstall
         /// These are plain properties without change notification. The two-way CheckBox binding
         /// still writes IsChecked back.
         /// </summary>
-        public class UnInisReason
+        public class UnInstallReason
         {
             public bool IsChecked { get; set; } = false;
 
@@ -78,13 +78,13 @@ namespace EvriVio.Uninstall
 
             // The trailing padding only affects layout. It is trimmed before the reason is
             // reported.
-            this.ReasonList.Add(new UnInisReason { Reason = "软件无法启动                   " });
-            this.ReasonList.Add(new UnInisReason { Reason = "出现报错提示                    " });
-            this.ReasonList.Add(new UnInisReason { Reason = "换字体验不好" });
-            this.ReasonList.Add(new UnInisReason { Reason = "影响电脑速度                   " });
-            this.ReasonList.Add(new UnInisReason { Reason = "不知道怎么使用             　" });
-            this.ReasonList.Add(new UnInisReason { Reason = "重新安装    " });
-            // Both lists show the same UnInisReason objects, with three in the left column and the
+            this.ReasonList.Add(new UnInstallReason { Reason = "软件无法启动                   " });
+            this.ReasonList.Add(new UnInstallReason { Reason = "出现报错提示                    " });
+            this.ReasonList.Add(new UnInstallReason { Reason = "换字体验不好" });
+            this.ReasonList.Add(new UnInstallReason { Reason = "影响电脑速度                   " });
+            this.ReasonList.Add(new UnInstallReason { Reason = "不知道怎么使用             　" });
+            this.ReasonList.Add(new UnInstallReason { Reason = "重新安装    " });
+            // Both lists show the same UnInstallReason objects, with three in the left column and the
             // rest in the right. Checking a box in either list writes back into ReasonList.
             list.ItemsSource = this.ReasonList.Take(3);
             list2.ItemsSource = this.ReasonList.Skip(3);
@@ -114,9 +114,9 @@ namespace EvriVio.Uninstall
         {
             try
             {
-                // DeletetSettingsTemp swallows its own errors, so the shortcut deletions below are
+                // DeleteSettingsTemp swallows its own errors, so the shortcut deletions below are
                 // always attempted.
-                DeletetSettingsTemp();
+                DeleteSettingsTemp();
                 ShortcutLnk.DeleteShortcutOnStartMenu("字加");
                 ShortcutLnk.DeleteShortcutOnDesktop("字加");
             }
@@ -130,7 +130,7 @@ namespace EvriVio.Uninstall
         /// This only removes subfolders whose names contain "EvriVio.Client". Files directly in
         /// the folder are kept, and all errors are swallowed.
         /// </summary>
-        private void DeletetSettingsTemp()
+        private void DeleteSettingsTemp()
         {
             try
             {
@@ -198,7 +198,7 @@ namespace EvriVio.Uninstall
                 {
                     FounderFile.DirWithUnActiveTTF(dirInfo.FullName);
                     Thread.Sleep(1500);
-                    FontReplacer.RefurshFontListOfAllWindows();
+                    FontReplacer.RefreshFontListOfAllWindows();
                     Thread.Sleep(1500);
                     FounderFile.DeleteDir(dirInfo.FullName);
                 }
@@ -233,7 +233,7 @@ namespace EvriVio.Uninstall
                 SynchronizationContext.Current.Post((pars) =>
                 {
                     // This flag makes Window_Closed start self-deletion.
-                    _isUnInstallSuccessfule = true;
+                    _isUnInstallSuccessful = true;
                     _isUnInstalling = false;
                     uninstallText.Text = "卸载完成";
                     uninstallCompleteBt.Visibility = Visibility.Visible;
@@ -274,14 +274,14 @@ namespace EvriVio.Uninstall
             ProgressGoForward(20);
             Thread.Sleep(500);
             UnInstallOver();
-            ProgressGoToForward(100);
+            ProgressGoTo(100);
         }
 
         /// <summary>
         /// This sets the bar to an absolute value, using the same dispatcher posting as
         /// ProgressGoForward.
         /// </summary>
-        private void ProgressGoToForward(int value)
+        private void ProgressGoTo(int value)
         {
             try
             {
@@ -328,7 +328,7 @@ namespace EvriVio.Uninstall
                 var token = tokenSource.Token;
                 // The work runs off the UI thread. It returns early if cancelled before starting,
                 // and otherwise waits on resetEvent, which is set just before Start.
-                var stask = new Task(() =>
+                var uninstallTask = new Task(() =>
                 {
                     if (token.IsCancellationRequested)
                     {
@@ -338,7 +338,7 @@ namespace EvriVio.Uninstall
                     SoftwareUnInstalling();
                 }, token);
                 resetEvent.Set();
-                stask.Start();
+                uninstallTask.Start();
 
 
                 var reasons = "";
@@ -398,7 +398,7 @@ namespace EvriVio.Uninstall
         }
 
         /// <summary>
-        /// This adds to the current bar value, unlike ProgressGoToForward, which sets an absolute
+        /// This adds to the current bar value, unlike ProgressGoTo, which sets an absolute
         /// value. Controls may only be changed on the UI thread, so the update is posted to the
         /// application dispatcher from a pool thread.
         /// </summary>
@@ -550,7 +550,7 @@ namespace EvriVio.Uninstall
         {
             // Self-deletion runs only after a completed uninstall. Closing during the reason or
             // start screens leaves the folder in place.
-            if (_isUnInstallSuccessfule)
+            if (_isUnInstallSuccessful)
             {
                 DeleteItselfByCMD();
             }

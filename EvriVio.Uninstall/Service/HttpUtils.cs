@@ -10,9 +10,9 @@ namespace EvriVio.Uninstall.Service
 
     public class HttpUtils
     {
-        public static JsonRoot httpPost(HttpURL url, int retryTimtes = 1)
+        public static JsonRoot httpPost(HttpURL url, int retryTimes = 1)
         {
-            return Retry(Post, url, retryTimtes);
+            return Retry(Post, url, retryTimes);
         }
 
         private static JsonRoot Retry(Func<HttpURL, JsonRoot> fun, HttpURL url, int retryTimes)
@@ -40,8 +40,8 @@ namespace EvriVio.Uninstall.Service
         {
             if (!url.Parameters.Contains("&tag=120&"))
             {
-                var tempr = new BugToWeb("", "url:" + url + "  error:" + ex.ToString(), "接口连接错误", "卸载程序http接口", ErrorLevel.Error, url.Parameters.Replace("&", "@@@"), "");
-                System.Threading.WaitCallback bugToWeb = w => Proxy.BugFeedback(tempr);
+                var bugInfo = new BugToWeb("", "url:" + url + "  error:" + ex.ToString(), "接口连接错误", "卸载程序http接口", ErrorLevel.Error, url.Parameters.Replace("&", "@@@"), "");
+                System.Threading.WaitCallback bugToWeb = w => Proxy.BugFeedback(bugInfo);
                 System.Threading.ThreadPool.QueueUserWorkItem(bugToWeb);
             }
             int urlIndex = url.Url.IndexOf('?');
@@ -52,7 +52,7 @@ namespace EvriVio.Uninstall.Service
         private static JsonRoot Post(HttpURL url)
         {
 
-            WebEnvirmentInit();
+            WebEnvironmentInit();
 
             HttpWebRequest request = WebRequest.Create(url.Url) as HttpWebRequest;
             request.ContentType = "application/x-www-form-urlencoded";
@@ -86,7 +86,7 @@ namespace EvriVio.Uninstall.Service
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
 
-        public static void WebEnvirmentInit()
+        public static void WebEnvironmentInit()
         {
             GC.Collect();
             ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate;

@@ -22,7 +22,7 @@ namespace EvriVio.Uninstall.Service
         internal static string mac = "";
         internal static string ServerIP = "";//服务器的IP
         internal static string sysVersion = "";
-        private static readonly string secret1 = "<SIGNING_SECRET>";
+        private static readonly string signSecret = "<SIGNING_SECRET>";
         private static string localVersion = "";//本地版本号
         private static string sourceType = "zentelin";
 
@@ -68,7 +68,7 @@ namespace EvriVio.Uninstall.Service
 
         }
 
-        private static string AddScrect(string jsonString, string guid)
+        private static string AddSecret(string jsonString, string guid)
         {
             jsonString = AddOtherSystemInfo(jsonString, guid);
             Dictionary<string, string> data = (Dictionary<string, string>)JsonConvert.DeserializeObject(jsonString, typeof(Dictionary<string, string>));
@@ -81,7 +81,7 @@ namespace EvriVio.Uninstall.Service
                 str += "&" + item.Key + "=" + item.Value;
             }
 
-            string secret = Encrypt.CreateMD5UniqueID(Encrypt.CreateMD5UniqueID(str.Trim('&')) + secret1);
+            string secret = Encrypt.CreateMD5UniqueID(Encrypt.CreateMD5UniqueID(str.Trim('&')) + signSecret);
             urlParameters += "&secret=" + secret;
             string ob = urlParameters.Trim('&');
             return ob;
@@ -131,7 +131,7 @@ namespace EvriVio.Uninstall.Service
         private static void HttpArrangement(HttpURL http)
         {
             string guid = Guid.NewGuid().ToString();
-            http.Parameters = AddScrect(http.Parameters, guid);
+            http.Parameters = AddSecret(http.Parameters, guid);
             http.Url = http.Url + "?guid=" + guid;
 
         }
@@ -154,8 +154,8 @@ namespace EvriVio.Uninstall.Service
 
                 if (jsonRoot.tag != "120")
                 {//如果是日志接口报错，不再请求
-                    var tempr1 = new BugToWeb("", "url:" + http.Url + "  error:" + jsonRoot.message, "接口返回错误", "卸载程序http接口", ErrorLevel.Warn, http.Parameters.Replace("&", "@@@"), JsonConvert.SerializeObject(new { jsonRoot }));
-                    System.Threading.WaitCallback bugToWeb = w => Proxy.BugFeedback(tempr1);
+                    var bugInfo = new BugToWeb("", "url:" + http.Url + "  error:" + jsonRoot.message, "接口返回错误", "卸载程序http接口", ErrorLevel.Warn, http.Parameters.Replace("&", "@@@"), JsonConvert.SerializeObject(new { jsonRoot }));
+                    System.Threading.WaitCallback bugToWeb = w => Proxy.BugFeedback(bugInfo);
                     System.Threading.ThreadPool.QueueUserWorkItem(bugToWeb);
                 }
                 return null;

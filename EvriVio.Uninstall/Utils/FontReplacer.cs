@@ -14,7 +14,7 @@ namespace EvriVio.Uninstall.Utils
         /// <summary>
         /// 通知所有顶层窗口字体已变化，刷新字体列表
         /// </summary>
-        public static void RefurshFontListOfAllWindows()
+        public static void RefreshFontListOfAllWindows()
         {
             PostMessage(HWND_BROADCAST, WM_FONTCHANGE, IntPtr.Zero, IntPtr.Zero);
         }

@@ -258,7 +258,7 @@ namespace EvriVio.Uninstall.Utils
         /// 获取卸载注册表信息的内容
         /// </summary>
         /// <returns></returns>
-        internal static string IsSoftwareInstalled()
+        internal static string GetInstalledDirectory()
         {
             bool is64Windows = Environment.Is64BitOperatingSystem;
             string path = installPath;
