@@ -206,16 +206,14 @@ namespace EvriVio.Setup
         /// <param name="hWnd"></param>
         private static int FindWindow(string titleName, Process instance, ref IntPtr hWnd)
         {
-            IntPtr form = IntPtr.Zero;
-
             // A zero parent searches only top-level windows, matching the exact title with any
             // class.
-            form = FindWindowEx(IntPtr.Zero, hWnd, null, titleName);
+            IntPtr form = FindWindowEx(IntPtr.Zero, hWnd, null, titleName);
             if (form == IntPtr.Zero)
                 return 0;//如果窗口句柄为IntPtr.Zero,则窗口不存在,返回0
             else
             {
-                int processId = -1;
+                int processId;
                 GetWindowThreadProcessId(form, out processId);
                 if (processId == instance.Id)
                 {

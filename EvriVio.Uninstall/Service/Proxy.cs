@@ -71,7 +71,7 @@ namespace EvriVio.Uninstall.Service
         private static string AddSecret(string jsonString, string guid)
         {
             jsonString = AddOtherSystemInfo(jsonString, guid);
-            Dictionary<string, string> data = (Dictionary<string, string>)JsonConvert.DeserializeObject(jsonString, typeof(Dictionary<string, string>));
+            Dictionary<string, string> data = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonString);
             string str = "";
             data = data.OrderBy(o => o.Key, StringComparer.Ordinal).ToDictionary(p => p.Key, q => q.Value);
             string urlParameters = "";
@@ -83,12 +83,11 @@ namespace EvriVio.Uninstall.Service
 
             string secret = Encrypt.CreateMD5UniqueID(Encrypt.CreateMD5UniqueID(str.Trim('&')) + signSecret);
             urlParameters += "&secret=" + secret;
-            string ob = urlParameters.Trim('&');
-            return ob;
+            return urlParameters.Trim('&');
         }
         private static string AddOtherSystemInfo(string input, string guid)
         {
-            JObject jo = (JObject)JsonConvert.DeserializeObject(input);
+            JObject jo = JsonConvert.DeserializeObject<JObject>(input);
             var versionstr = localVersion.Split('.', '_');
 
             string alias_version = versionstr[1] + versionstr[2] + versionstr[3];
@@ -139,8 +138,7 @@ namespace EvriVio.Uninstall.Service
         private static JsonRoot VisitAndReturnAll(HttpURL http)
         {
             HttpArrangement(http);
-            JsonRoot ret = HttpUtils.httpPost(http, 3);
-            return ret;
+            return HttpUtils.httpPost(http, 3);
         }
 
         private static object Visit(HttpURL http)

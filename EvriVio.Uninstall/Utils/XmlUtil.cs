@@ -23,7 +23,7 @@ namespace EvriVio.Uninstall.Utils
                     return xmldes.Deserialize(sr);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -60,18 +60,16 @@ namespace EvriVio.Uninstall.Utils
                 xmlser.Serialize(writer, obj, ns);
 
             }
-            catch (InvalidOperationException e)
+            catch (InvalidOperationException)
             {
                 throw;
             }
 
             stream.Position = 0;
 
-            string ret = "";
-
             StreamReader r = new StreamReader(stream);
 
-            ret = r.ReadToEnd();
+            string ret = r.ReadToEnd();
 
             r.Dispose();
             stream.Dispose();
